@@ -109,10 +109,12 @@ namespace ConsoleApplication1
                 // a sequence wrapped over several lines keeps only its first line.
                 char c = Convert.ToChar(fr.Read());
                 // The end of the stream closes the last record too. The character just read at
-                // that point is not appended, so if the file does not end in a newline, the last
-                // sequence loses its final character.
+                // that point is appended first, so a file with no final newline keeps its last
+                // base.
                 if (c == '>' || fr.EndOfStream)
                 {
+                    if (c != '>')
+                        data += c.ToString();
                     if (start == 1)
                     {
                         // tmp[1] holds the sequence because the '>' itself is never stored. A
