@@ -77,6 +77,7 @@ namespace ConsoleApplication1
                 string line = sr.ReadLine();
                 sr.Close();
                 StreamReader sr1 = new StreamReader(filename);
+                sr1.Close();
                 Match match = check.Match(line);
                 if (!match.Success)
                 {
@@ -128,6 +129,9 @@ namespace ConsoleApplication1
                             data_hash[seq] = data_hash[seq] + 1;
                         else
                             data_hash[seq] = 1;
+                        // Names the sequence in the run's shared name table, so a later FASTQ
+                        // input of the same run can name it too.
+                        read_to_sequence.TryAdd(seq, "read" + data_hash.Count);
                         data = null;
                     }
                     start = 1;
@@ -179,7 +183,7 @@ namespace ConsoleApplication1
         {
             StreamReader fr = new StreamReader(input_file);
             string out_file = Path.GetFileNameWithoutExtension(input_file) + "_Converted.fa";
-            int start = 1, no = 1, j = 0;
+            int start = 1, no = data_hash.Count + 1, j = 0;
             string data = null;
             while (true)
             {
@@ -197,7 +201,8 @@ namespace ConsoleApplication1
                     else
                     {
                         data_hash.Add(data, 1);
-                        // The read name is fixed when a sequence is first seen. Output names
+                        // The read name is fixed when a sequence is first seen in the run, going on
+                        // from the sequences that earlier inputs already hold. Output names
                         // therefore follow first appearance, e.g. read1 is the first distinct
                         // sequence.
                         read_to_sequence.Add(data, "read" + no.ToString());
@@ -266,7 +271,7 @@ namespace ConsoleApplication1
                 long n = 1;
                 do
                 {
-                    string line = fr.ReadLine();
+                    string line = fr.ReadLine() ?? "";
                     // Running byte total of the lines read. It starts at 1 and does not include
                     // line endings.
                     n = n+fr.CurrentEncoding.GetByteCount(line);
@@ -275,7 +280,9 @@ namespace ConsoleApplication1
                     int TMB = (int)(n / 1024 / 1024);
                     string[] parts = line.Split('\t');
                     // parts[1] is copied as text into the header, e.g. "ACGT\t25" as line 4 gives
-                    // ">read4_x25". A line without a tab throws.
+                    // ">read4_x25". A line without a tab, such as a blank line, is skipped.
+                    if (parts.Length < 2)
+                        continue;
                     fw.WriteLine(">read"+no.ToString()+"_x"+parts[1]);
                     fw.WriteLine(parts[0]);
                     no++;

@@ -82,6 +82,10 @@ namespace ConsoleApplication1.Tests
             Write("sRNA.fa", ">a\nACGT\n>b\nGGCC\n>c\nACGT\n");
             Run("-fa", "sRNA.fa", "-fa", "sRNA.fa");
             Assert.Equal(new[] { ">read1_x4", "ACGT", ">read2_x2", "GGCC" }, Read("sRNA_processed.fa"));
+
+            Write("sRNA.fq", "@r1\nTTTT\n+\nIIII\n@r2\nACGT\n+\nIIII\n");
+            Run("-fa", "sRNA.fa", "-fq", "sRNA.fq");
+            Assert.Equal(new[] { ">read1_x3", "ACGT", ">read2_x1", "GGCC", ">read3_x1", "TTTT" }, Read("sRNA_Converted.fa"));
         }
     }
 }
