@@ -14,7 +14,7 @@ namespace ConsoleApplication1
         public static string input_file = null;
         public static string out_file = null;
         public static string selected_item = null;
-        public static Dictionary<string, string> read_to_sequence = new Dictionary<string, string>();
+        public static Dictionary<string, string> sequence_to_read = new Dictionary<string, string>();
         /// <summary>
         /// Shared by every input processed in one run, so several input flags add their counts
         /// together.
@@ -131,7 +131,7 @@ namespace ConsoleApplication1
                             data_hash[seq] = 1;
                         // Names the sequence in the run's shared name table, so a later FASTQ
                         // input of the same run can name it too.
-                        read_to_sequence.TryAdd(seq, "read" + data_hash.Count);
+                        sequence_to_read.TryAdd(seq, "read" + data_hash.Count);
                         data = null;
                     }
                     start = 1;
@@ -205,7 +205,7 @@ namespace ConsoleApplication1
                         // from the sequences that earlier inputs already hold. Output names
                         // therefore follow first appearance, e.g. read1 is the first distinct
                         // sequence.
-                        read_to_sequence.Add(data, "read" + no.ToString());
+                        sequence_to_read.Add(data, "read" + no.ToString());
                         no++;
                     }
                 }
@@ -220,7 +220,7 @@ namespace ConsoleApplication1
                         else
                         {
                             data_hash.Add(data, 1);
-                            read_to_sequence.Add(data, "read" + no.ToString());
+                            sequence_to_read.Add(data, "read" + no.ToString());
                             no++;
                         }
                     }
@@ -236,7 +236,7 @@ namespace ConsoleApplication1
             StreamWriter fw = new StreamWriter(out_file);
             foreach (var key in data_hash.Keys)
             {
-                fw.WriteLine(">" + read_to_sequence[key] + "_x" + data_hash[key]);
+                fw.WriteLine(">" + sequence_to_read[key] + "_x" + data_hash[key]);
                 fw.WriteLine(key);
             }
             fw.Close();
