@@ -69,15 +69,11 @@ namespace ConsoleApplication1
         {
             if (File.Exists(filename))
             {
-                // The result is unused. The check below looks only for a '>' anywhere in the first
-                // line.
-                int no = (File.ReadAllLines(filename).Count() + 1) / 2;
+                // The check below looks only for a '>' anywhere in the first line.
                 StreamReader sr = new StreamReader(filename);
                 Regex check = new Regex(">");
                 string line = sr.ReadLine();
                 sr.Close();
-                StreamReader sr1 = new StreamReader(filename);
-                sr1.Close();
                 Match match = check.Match(line);
                 if (!match.Success)
                 {
@@ -115,7 +111,7 @@ namespace ConsoleApplication1
                 if (c == '>' || fr.EndOfStream)
                 {
                     if (c != '>')
-                        data += c.ToString();
+                        data += c;
                     if (start == 1)
                     {
                         // tmp[1] holds the sequence because the '>' itself is never stored. A
@@ -138,7 +134,7 @@ namespace ConsoleApplication1
                 }
                 else
                 {
-                    data += c.ToString();
+                    data += c;
                     if (start == 0)
                         Console.WriteLine("Error: fasta header missing in input file \n");
 
@@ -162,16 +158,15 @@ namespace ConsoleApplication1
             Console.WriteLine("\nFasta file converted successfully as " + out_file + "_processed.fa.\nAlign these reads to its reference genome or premiRNAs using bowtie\n# bowtie [options] -a -v 0 -f index/file_name > alignment_output.aln \nEnjoy!!! :)");
 
         }
-        private void ReportProgress(int per)
+        private void ReportProgress(int percent)
         {
-            int percent = per;
             if (percent == TMB)
             {
                 Console.WriteLine("Finalizing !!!");
             }
             else
             {
-                Console.WriteLine("Processed " + percent.ToString() + " MB out of " + TMB + " MB");
+                Console.WriteLine("Processed " + percent + " MB out of " + TMB + " MB");
             }
         }
 
@@ -205,7 +200,7 @@ namespace ConsoleApplication1
                         // from the sequences that earlier inputs already hold. Output names
                         // therefore follow first appearance, e.g. read1 is the first distinct
                         // sequence.
-                        sequence_to_read.Add(data, "read" + no.ToString());
+                        sequence_to_read.Add(data, "read" + no);
                         no++;
                     }
                 }
@@ -220,7 +215,7 @@ namespace ConsoleApplication1
                         else
                         {
                             data_hash.Add(data, 1);
-                            sequence_to_read.Add(data, "read" + no.ToString());
+                            sequence_to_read.Add(data, "read" + no);
                             no++;
                         }
                     }
@@ -243,16 +238,15 @@ namespace ConsoleApplication1
             Console.WriteLine("\nFastq file converted successfully as " + out_file + ".\nAlign these reads to its reference genome or premiRNAs using bowtie\n# bowtie [options] -a -v 0 -f index/file_name > alignment_output.aln \nEnjoy!!! :)");
         }
 
-        private void ReportProgressFQ(int per)
+        private void ReportProgressFQ(int percent)
         {
-            int percent = per;
             if (percent == TMB)
             {
                 Console.WriteLine("Finalizing !!!");
             }
             else
             {
-                Console.WriteLine("Processed " + percent.ToString() + " MB out of " + TMB + " MB");
+                Console.WriteLine("Processed " + percent + " MB out of " + TMB + " MB");
             }
         }
 
@@ -283,7 +277,7 @@ namespace ConsoleApplication1
                     // ">read4_x25". A line without a tab, such as a blank line, is skipped.
                     if (parts.Length < 2)
                         continue;
-                    fw.WriteLine(">read"+no.ToString()+"_x"+parts[1]);
+                    fw.WriteLine(">read"+no+"_x"+parts[1]);
                     fw.WriteLine(parts[0]);
                     no++;
                 } while (!fr.EndOfStream);
